@@ -7,7 +7,6 @@ using System.Web.Http.Description;
 using System.Web.Http.Filters;
 
 using Api.Authorization_Net.Filter;
-using DALTATO.Encryption;
 using DALTATO.Dapper;
 using SharedKernel.Global_Net;
 using Models.Authorization_Net;

@@ -4,7 +4,6 @@ using System.Security.Claims;
 using System.IdentityModel.Tokens.Jwt;
 using Microsoft.IdentityModel.Tokens;
 using SharedKernel.Global_Net;
-using BLL;
 using Api.Authorization_Net;
 
 namespace Api.Authorization_Net.Helper

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Api.Authorization_Net.WebApiApplication" Language="C#" %>
