@@ -6,6 +6,7 @@ cd "$(dirname "$0")"
 dotnet build stubs/SqlServer
 dotnet build tests
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll Authorization=db/schema.sql Authorization=tests/data.sql &
-trap "kill $!" EXIT
-until (echo > /dev/tcp/127.0.0.1/1433) 2>/dev/null; do sleep 0.2; done
+stand_in=$!
+trap "kill $stand_in" EXIT
+until (echo > /dev/tcp/127.0.0.1/1433) 2>/dev/null; do kill -0 $stand_in; sleep 0.2; done
 mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/bin/Debug/net48/Api.Authorization_Net.Tests.dll
