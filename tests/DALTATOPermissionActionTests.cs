@@ -18,5 +18,11 @@ namespace Api.Authorization_Net.Tests
 
             Assert.Equal(status, response.StatusCode);
         }
+
+        [Fact]
+        public void OtherUsersAreForbiddenADALTATOOnlyAction()
+        {
+            Assert.Equal(HttpStatusCode.Forbidden, TestServer.Get("FilterTest/DALTATOOnly", "2").StatusCode);
+        }
     }
 }

@@ -30,5 +30,13 @@ namespace Api.Authorization_Net.Tests
         {
             return "reached";
         }
+
+        [HttpGet]
+        [Route("DALTATOOnly")]
+        [DALTATOPermissionAction(true)]
+        public string DALTATOOnly()
+        {
+            return "reached";
+        }
     }
 }

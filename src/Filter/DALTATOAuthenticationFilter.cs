@@ -54,7 +54,7 @@ namespace Api.Authorization_Net.Filter
         {
             var challenge = await context.Result.ExecuteAsync(cancellationToken);
             if (challenge.StatusCode == HttpStatusCode.Unauthorized)
-                challenge.Headers.WwwAuthenticate.Add(new AuthenticationHeaderValue("Basic", "realm=localhost"));
+                challenge.Headers.WwwAuthenticate.Add(new AuthenticationHeaderValue("Bearer", "realm=localhost"));
 
             context.Result = new ResponseMessageResult(challenge);
         }

@@ -99,7 +99,7 @@ namespace Api.Authorization_Net.Filter
             _securityPrivileges = securityPrivileges;
         }
 
-        public DALTATOPermissionAction(bool isDALTATOOnly) {}
+        public DALTATOPermissionAction(bool isDALTATOOnly) : this(new int[0]) {}
 
         public string SecurityPrivilegesString
         {
