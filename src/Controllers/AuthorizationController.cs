@@ -23,11 +23,9 @@ namespace Api.Authorization_Net.Controllers
         {
             string connectionString = ConnectionStringData.GetConnectionString(null, serverName, databaseName);
             ConnectionStringData.CheckConnectionStringValid(connectionString);
-            List<BranchModel> branches = DapperDataLayer.Query<BranchModel>(connectionString,
+            return DapperDataLayer.Query<BranchModel>(connectionString,
                 "SELECT NameAr as Arabic_Name,* FROM [dbo].[Branches] WHERE IsVisible=1 and ClientCode=@ClientCode",
                 new Dictionary<string, object> { { "ClientCode", clientCode } }).ToList();
-
-            return branches;
         }
 
     }

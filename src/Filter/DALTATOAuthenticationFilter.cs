@@ -21,7 +21,6 @@ namespace Api.Authorization_Net.Filter
         public async Task AuthenticateAsync(HttpAuthenticationContext context, CancellationToken cancellationToken)
         {
             var request = context.Request;
-            string token  = string.Empty;
 
             AuthenticationHeaderValue authenticationHeader = request.Headers.Authorization;
             if(authenticationHeader == null)

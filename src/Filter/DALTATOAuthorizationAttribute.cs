@@ -69,8 +69,7 @@ namespace Api.Authorization_Net.Filter
                     }
                 }
             }
-            var response = await continuation();
-            return response;
+            return await continuation();
         }
 
         public HttpResponseMessage CreateUnauthorizedResponse(HttpActionContext actionContext, string message = "Unauthorized Access")

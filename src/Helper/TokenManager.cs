@@ -57,8 +57,7 @@ namespace Api.Authorization_Net.Helper
                     ClockSkew = TimeSpan.Zero
                 };
                 SecurityToken securityToken;
-                ClaimsPrincipal principal = tokenHandler.ValidateToken(token, parameters, out securityToken);
-                return principal;
+                return tokenHandler.ValidateToken(token, parameters, out securityToken);
             }
 
             catch (Exception)
@@ -68,7 +67,6 @@ namespace Api.Authorization_Net.Helper
         }
         public static string ValidateToken(string token)
         {
-            string validatedUserName = null;
             ClaimsPrincipal principal = GetPrincipal(token);
 
             if (principal == null)
@@ -88,9 +86,7 @@ namespace Api.Authorization_Net.Helper
             }
 
             Claim usernameClaim = identity.FindFirst(ClaimTypes.Name);
-            validatedUserName = usernameClaim.Value;
-
-            return validatedUserName;
+            return usernameClaim.Value;
         }
     }
 }
