@@ -25,27 +25,27 @@ namespace Api.Authorization_Net.Filter
             AuthenticationHeaderValue authenticationHeader = request.Headers.Authorization;
             if(authenticationHeader == null)
             {
-                context.ErrorResult = new AuthantcationFaliuerMessage("Missing Authorization Header", request);
+                context.ErrorResult = new AuthenticationFailureMessage("Missing Authorization Header", request);
                 return;
             }
             if (authenticationHeader.Scheme != "Bearer")
             {
-                context.ErrorResult = new AuthantcationFaliuerMessage("Invalid Authorization Schema", request);
+                context.ErrorResult = new AuthenticationFailureMessage("Invalid Authorization Schema", request);
                 return;
             }
             if (string.IsNullOrEmpty(authenticationHeader.Parameter))
             {
-                context.ErrorResult = new AuthantcationFaliuerMessage("Missing Token ", request);
+                context.ErrorResult = new AuthenticationFailureMessage("Missing Token ", request);
                 return;
             }
             int actionById = Convert.ToInt32(TokenManager.ValidateToken(authenticationHeader.Parameter));
-            int headerAcctionById = 0;
+            int headerActionById = 0;
             IEnumerable<string> actionId;
             if (request.Headers.TryGetValues("actionBy", out actionId))
             {
-                headerAcctionById = Convert.ToInt32(actionId.FirstOrDefault());
+                headerActionById = Convert.ToInt32(actionId.FirstOrDefault());
             }
-            if(actionById == headerAcctionById)
+            if(actionById == headerActionById)
                 context.Principal = TokenManager.GetPrincipal(authenticationHeader.Parameter);
         }
 
@@ -59,13 +59,13 @@ namespace Api.Authorization_Net.Filter
         }
     }
 
-    public class AuthantcationFaliuerMessage : IHttpActionResult
+    public class AuthenticationFailureMessage : IHttpActionResult
     {
-        public string ReasonFaliuer { get; set; }
+        public string FailureReason { get; set; }
         public HttpRequestMessage Request { get; set; }
-        public AuthantcationFaliuerMessage(string reasonFaliuer, HttpRequestMessage request)
+        public AuthenticationFailureMessage(string failureReason, HttpRequestMessage request)
         {
-            ReasonFaliuer = reasonFaliuer;
+            FailureReason = failureReason;
             Request = request;
         }
         public Task<HttpResponseMessage> ExecuteAsync(CancellationToken cancellationToken)
@@ -77,7 +77,7 @@ namespace Api.Authorization_Net.Filter
         {
             var response = new HttpResponseMessage(HttpStatusCode.Unauthorized);
             response.RequestMessage = Request;
-            response.ReasonPhrase = ReasonFaliuer;
+            response.ReasonPhrase = FailureReason;
             return response;
         }
     }
